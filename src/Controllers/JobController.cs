@@ -294,7 +294,7 @@ namespace rdrd.Controllers
 
                 lstresult.Add(new JobScheduledDto
                 {
-                    Enabled = f.is_interval,
+                    Enabled = f.job.is_enabled,
                     JobId = f.job.id,
                     JobName = f.job.name,
                     NextRunTime = s.Value,

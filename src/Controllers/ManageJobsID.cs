@@ -1,11 +1,8 @@
 using rdrd.DAL;
 using System.Linq;
-using zenmerio.rdr.domain.constants;
 using zenmerio.rdr.domain.models;
-using zenmerio.rdr.domain.rdrErrors;
 using zenmerio.rdr.common;
 using Serilog;
-using zenmerio.rdr.domain.db;
 
 namespace rdrd.Controllers
 {

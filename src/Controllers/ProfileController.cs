@@ -8,7 +8,6 @@ using System.Web.Http;
 using Microsoft.EntityFrameworkCore;
 using rdrd.DAL;
 using zenmerio.rdr.domain.models;
-using zenmerio.rdr.ueb.exceptions;
 
 namespace rdrd.Controllers
 {

@@ -6,6 +6,7 @@ using zenmerio.rdr.common;
 using System.Collections.Generic;
 using System;
 using zenmerio.rdr.domain.models;
+using IntervalUnit = zenmerio.rdr.domain.models.IntervalUnit;
 
 namespace rdrd.Scheduler
 {
@@ -16,20 +17,20 @@ namespace rdrd.Scheduler
         public static void StartScheduler()
         {
             ISchedulerFactory schedFact = new StdSchedulerFactory();
-            QuartzScheduler = schedFact.GetScheduler();
-            QuartzScheduler.Start();
+            QuartzScheduler = schedFact.GetScheduler().GetAwaiter().GetResult();
+            QuartzScheduler.Start().GetAwaiter().GetResult();
         }
 
         public static void StopScheduler()
         {
-            QuartzScheduler.Shutdown(false);
+            QuartzScheduler.Shutdown(false).GetAwaiter().GetResult();
         }
 
         public static void AddJobSchedule(int jobId, schedule schedule)
         {
             // Re-adding a job replaces its old schedule, so a call with the same job id never
             // fails on a duplicate key.
-            if (QuartzScheduler.CheckExists(new JobKey("job_" + jobId)))
+            if (QuartzScheduler.CheckExists(new JobKey("job_" + jobId)).GetAwaiter().GetResult())
                 RemoveSchedule(jobId);
 
             // An empty day list leaves the job unscheduled after any earlier schedule has already
@@ -80,7 +81,7 @@ namespace rdrd.Scheduler
             // from loading.
             try
             {
-                QuartzScheduler.ScheduleJob(job, t);
+                QuartzScheduler.ScheduleJob(job, t).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -90,16 +91,16 @@ namespace rdrd.Scheduler
 
         public static void RemoveSchedule(int jobid)
         {
-            QuartzScheduler.DeleteJob(new JobKey("job_" + jobid));
+            QuartzScheduler.DeleteJob(new JobKey("job_" + jobid)).GetAwaiter().GetResult();
         }
 
         public static Dictionary<string, string> GetNextRunTime()
         {
             // Triggers of every group are listed, including the maintenance and report triggers,
             // whose names are not job ids.
-            Quartz.Collection.ISet<TriggerKey> allTriggerKeys = QuartzScheduler.GetTriggerKeys(GroupMatcher<TriggerKey>.AnyGroup());
+            IReadOnlyCollection<TriggerKey> allTriggerKeys = QuartzScheduler.GetTriggerKeys(GroupMatcher<TriggerKey>.AnyGroup()).GetAwaiter().GetResult();
             // GetNextFireTimeUtc().Value throws if a trigger has no further fire time.
-            return allTriggerKeys.Select<TriggerKey, ITrigger>(triggerKey => QuartzScheduler.GetTrigger(triggerKey))
+            return allTriggerKeys.Select<TriggerKey, ITrigger>(triggerKey => QuartzScheduler.GetTrigger(triggerKey).GetAwaiter().GetResult())
                 .ToDictionary(trigger => trigger.Key.Name, trigger => TimeZone.CurrentTimeZone.ToLocalTime(trigger.GetNextFireTimeUtc().Value.DateTime).ToString());
         }
 
@@ -168,8 +169,8 @@ namespace rdrd.Scheduler
         public static void AddMaintenanceTask()
         {
             // daily at 23:30
-            if (QuartzScheduler.CheckExists(new JobKey("MaintenanceRdr")))
-                QuartzScheduler.DeleteJob(new JobKey("MaintenanceRdr"));
+            if (QuartzScheduler.CheckExists(new JobKey("MaintenanceRdr")).GetAwaiter().GetResult())
+                QuartzScheduler.DeleteJob(new JobKey("MaintenanceRdr")).GetAwaiter().GetResult();
 
             IJobDetail job = JobBuilder.Create<ScheduledMaintenance>()
                 .WithIdentity("MaintenanceRdr")
@@ -186,7 +187,7 @@ namespace rdrd.Scheduler
             ITrigger t = trigger.Build();
 
             // Unlike AddJobSchedule, a failure here is not caught and goes back to the caller.
-            QuartzScheduler.ScheduleJob(job, t);
+            QuartzScheduler.ScheduleJob(job, t).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -196,8 +197,8 @@ namespace rdrd.Scheduler
         public static void AddComplianceReport()
         {
             // daily at 0:00
-            if (QuartzScheduler.CheckExists(new JobKey("ReportRdr")))
-                QuartzScheduler.DeleteJob(new JobKey("ReportRdr"));
+            if (QuartzScheduler.CheckExists(new JobKey("ReportRdr")).GetAwaiter().GetResult())
+                QuartzScheduler.DeleteJob(new JobKey("ReportRdr")).GetAwaiter().GetResult();
 
             IJobDetail job = JobBuilder.Create<ScheduledReport>()
                 .WithIdentity("ReportRdr")
@@ -213,7 +214,7 @@ namespace rdrd.Scheduler
 
             ITrigger t = trigger.Build();
 
-            QuartzScheduler.ScheduleJob(job, t);
+            QuartzScheduler.ScheduleJob(job, t).GetAwaiter().GetResult();
         }
     }
 }

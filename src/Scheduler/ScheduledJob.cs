@@ -1,6 +1,7 @@
 using Quartz;
 using rdrd.JobManagers;
 using System.Linq;
+using System.Threading.Tasks;
 using zenmerio.rdr.common;
 
 namespace rdrd.Scheduler
@@ -11,7 +12,7 @@ namespace rdrd.Scheduler
         /// If "jobid" is missing or not numeric, jobid stays 0 and RunJob is still called with 0.
         /// Scheduled runs always use the Backup operation.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             JobDataMap data = context.JobDetail.JobDataMap;
             var kv = data.FirstOrDefault(x => x.Key == "jobid");
@@ -20,6 +21,7 @@ namespace rdrd.Scheduler
             Logger.Information("Run Scheduled Job: " + data["jobid"]);
 
             JobManager.RunJob(jobid, zenmerio.rdr.domain.models.JobOperationType.Backup);
+            return Task.CompletedTask;
         }
     }
 }

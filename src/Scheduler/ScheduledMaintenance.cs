@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using zenmerio.rdr.common;
 using rdrd.DAL;
 
@@ -9,7 +10,7 @@ namespace rdrd.Scheduler
 {
     public class ScheduledMaintenance : Quartz.IJob
     {
-        public void Execute(Quartz.IJobExecutionContext context)
+        public Task Execute(Quartz.IJobExecutionContext context)
         {
 
             Logger.Information("Start Maintenance RDR");
@@ -71,6 +72,7 @@ namespace rdrd.Scheduler
             Logger.Information("End Remove old log files");
 
             Logger.Information("End Maintenance RDR");
+            return Task.CompletedTask;
 
         }
 

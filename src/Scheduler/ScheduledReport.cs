@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using rdrd.Tools;
 using zenmerio.rdr.common;
 using zenmerio.rdr.ueb;
@@ -7,7 +8,7 @@ namespace rdrd.Scheduler
 {
     public class ScheduledReport : Quartz.IJob
     {
-        public void Execute(Quartz.IJobExecutionContext context)
+        public Task Execute(Quartz.IJobExecutionContext context)
         {
 
             using (var ueb = new UebWrapper())
@@ -16,7 +17,7 @@ namespace rdrd.Scheduler
                 // wrapper is disposed before the report is built.
                 if (ueb.CheckRdrLicense() == false)
                 {
-                    return;
+                    return Task.CompletedTask;
                 }
             }
 
@@ -30,6 +31,7 @@ namespace rdrd.Scheduler
                 // Errors are only logged so a failed send does not fault the scheduled job.
                 Logger.Error(ex);
             }
+            return Task.CompletedTask;
         }
     }
 }
