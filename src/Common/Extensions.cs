@@ -31,7 +31,7 @@ namespace zenmerio.rdr.common
             switch (value)
             {
                 case RunJobResult.OK:
-                    return "Job started";
+                    return "OK";
                 case RunJobResult.Error_InProgress:
                     return "Job is already running";
                 case RunJobResult.Cancelled:

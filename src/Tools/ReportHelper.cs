@@ -57,8 +57,7 @@ namespace rdrd.Tools
         {
             var UebSmtp = GetSmtpConfig();
 
-            // Sending depends on the Schedule setting, but the mail goes to the ComplianceReport
-            // address.
+            // Sending depends on the Schedule setting, and the mail goes to the Schedule address.
             if (UebSmtp != null && !string.IsNullOrEmpty(UebSmtp.Schedule))
             {
                 string jobName;
@@ -78,7 +77,7 @@ namespace rdrd.Tools
 
                 // Line endings in the trace are changed from CRLF to LF before it is attached as
                 // DebugTrace.txt. A null trace throws here.
-                SendMail(UebSmtp.Smtp, UebSmtp.User, UebSmtp.Password, UebSmtp.ComplianceReport, string.Format("[{0}] Zenmerio {1} Report ({2}) - {3}", fqdn, jobOperationType, jobResult, jobName), text, from, debugTrace.Replace("\r\n", "\n"), "DebugTrace.txt", "text/plain");
+                SendMail(UebSmtp.Smtp, UebSmtp.User, UebSmtp.Password, UebSmtp.Schedule, string.Format("[{0}] Zenmerio {1} Report ({2}) - {3}", fqdn, jobOperationType, jobResult, jobName), text, from, debugTrace.Replace("\r\n", "\n"), "DebugTrace.txt", "text/plain");
             }
         }
 
@@ -117,11 +116,11 @@ namespace rdrd.Tools
 
             foreach (var jobgroup in jobgroups)
             {
-                // Each job is counted once, from its VMs. One VM with both RPO and RTO Ok makes
-                // the whole job a success, whatever the others show. Otherwise, one VM with a
-                // warning and no error of its own makes it a warning. Anything else, including a
-                // job whose VMs only have Skip, counts as failed.
-                if (jobgroup.Any(a => a.rpo_status == JobResult.Ok && a.rto_status == JobResult.Ok))
+                // Each job is counted once, from its VMs. The job is a success only when every VM
+                // has both RPO and RTO Ok. Otherwise, one VM with a warning and no error of its own
+                // makes it a warning. Anything else, including a job whose VMs only have Skip,
+                // counts as failed.
+                if (jobgroup.All(a => a.rpo_status == JobResult.Ok && a.rto_status == JobResult.Ok))
                 {
                     complianceJobsReport.Success += 1;
                 }
@@ -188,11 +187,11 @@ namespace rdrd.Tools
             var emailDetails = new StringBuilder();
             var backgroundColorRow = Resources.Colors.White;
 
-            var result = new List<JobResult>();
+            var result = new List<JobResult> { jobDetail.Result };
             RecursiveResults(jobDetail.SubSteps, ref result);
 
-            // InProgress outranks Error, which outranks Warning. Only sub-step results are read,
-            // not jobDetail.Result itself. With no sub-steps at all the run is reported as Ok.
+            // InProgress outranks Error, which outranks Warning. The run's own result counts with
+            // the results of its sub-steps.
             JobResult jobResult = result.Any(a => a == JobResult.InProgress) ? JobResult.InProgress :
                                        result.Any(a => a == JobResult.Error) ? JobResult.Error :
                                        result.Any(a => a == JobResult.Warning) ? JobResult.Warning : JobResult.Ok;
