@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
+using Quartz;
+using Quartz.Impl;
 using rdrd.Scheduler;
 using Xunit;
 using zenmerio.rdr.domain.models;
@@ -129,6 +131,19 @@ namespace rdrd.Tests
             Assert.True((bool)task["Enabled"]);
             Assert.NotNull((string)task["NextRunTime"]);
             Assert.Contains("03:00", (string)task["Summary"]);
+        }
+
+        [Fact]
+        public void Interval_schedules_repeat_in_minutes_on_their_days_and_an_empty_day_list_schedules_nothing()
+        {
+            int interval = _daemon.NewJob("interval", null, new { days_of_week = "Monday,Tuesday", is_interval = true, interval_unit = zenmerio.rdr.domain.models.IntervalUnit.Hours, interval_value = 2, start_time = DateTime.Today.AddHours(8), end_time = DateTime.Today.AddHours(18) });
+            int noDays = _daemon.NewJob("nodays", null, new { days_of_week = "", start_time = DateTime.Today.AddHours(8) });
+
+            var trigger = (IDailyTimeIntervalTrigger)new StdSchedulerFactory().GetScheduler().Result.GetTrigger(new TriggerKey(interval.ToString())).Result;
+            Assert.Equal(120, trigger.RepeatInterval);
+            Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Tuesday }, trigger.DaysOfWeek.OrderBy(d => d));
+            Assert.Contains("2 Hours", (string)_daemon.Json(Get, "api/jobs/scheduledtasks").Single(t => (int)t["JobId"] == interval)["Summary"]);
+            Assert.DoesNotContain(noDays.ToString(), JobScheduler.GetNextRunTime().Keys);
         }
 
         [Fact]

@@ -67,18 +67,18 @@ namespace zenmerio.rdr.domain.models
         #region Methods
 
         /// <summary>
-        /// Throws an ArgumentException naming the first required field that is empty
+        /// Throws an ArgumentException naming the first required field, in column order, that is empty
         /// </summary>
         public void IsValid()
         {
             var required = new[]
             {
-                new { field = nameof(name), value = name },
                 new { field = nameof(appliance_network), value = appliance_network },
                 new { field = nameof(datastore_name), value = datastore_name },
                 new { field = nameof(datastore_ref), value = datastore_ref },
                 new { field = nameof(host_name), value = host_name },
                 new { field = nameof(host_ref), value = host_ref },
+                new { field = nameof(name), value = name },
                 new { field = nameof(recovery_network_name), value = recovery_network_name },
                 new { field = nameof(recovery_network_ref), value = recovery_network_ref },
                 new { field = nameof(server_id), value = server_id },
