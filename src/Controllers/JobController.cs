@@ -157,7 +157,7 @@ namespace rdrd.Controllers
                 _context.SaveChanges();
 
                 _context.jobs.Add(job);
-                if (job.schedule != null && job.schedule != null)
+                if (job.schedule != null && job.is_enabled)
                     JobScheduler.AddJobSchedule(job.id, job.schedule);
 
                 _context.SaveChanges();

@@ -125,12 +125,22 @@ namespace rdrd.Tests
             var task = _daemon.Json(Get, "api/jobs/scheduledtasks").Single(t => (int)t["JobId"] == id);
             Assert.False((bool)task["Enabled"]);
             Assert.Null((string)task["NextRunTime"]);
+            Assert.Null((string)Saved(id)["NextRunTime"]);
 
             _daemon.Send(Get, $"api/jobs/{id}/enable");
             task = _daemon.Json(Get, "api/jobs/scheduledtasks").Single(t => (int)t["JobId"] == id);
             Assert.True((bool)task["Enabled"]);
             Assert.NotNull((string)task["NextRunTime"]);
             Assert.Contains("03:00", (string)task["Summary"]);
+            Assert.NotNull((string)Saved(id)["NextRunTime"]);
+        }
+
+        private JToken Saved(int id)
+        {
+            var job = (JObject)_daemon.Json(Get, "api/jobs/" + id);
+            job.Remove("profile");
+            Assert.Equal(HttpStatusCode.OK, _daemon.Send(Put, "api/jobs", job).StatusCode);
+            return _daemon.Json(Get, "api/jobs/scheduledtasks").Single(t => (int)t["JobId"] == id);
         }
 
         [Fact]

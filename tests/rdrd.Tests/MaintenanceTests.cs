@@ -58,7 +58,7 @@ namespace rdrd.Tests
 
             var handler = typeof(Startup).Assembly.GetType("rdrd.Program").GetMethod("CurrentDomain_UnhandledException", BindingFlags.Static | BindingFlags.NonPublic);
             handler.Invoke(null, new object[] { null, new UnhandledExceptionEventArgs(new InvalidOperationException("daemon crashed"), true) });
-            for (int i = 0; i < 40 && File.ReadAllText(output).Length == 0; i++)
+            for (int i = 0; i < 40 && !File.ReadAllText(output).Contains("\"module\""); i++)
                 Thread.Sleep(250);
 
             var collected = File.ReadAllText(output);
