@@ -133,12 +133,6 @@ namespace rdrd.Controllers
                     localvm.vm_tests =
                         _context.vm_tests.Include(x => x.vm_test_params).Where(w => w.vm_id == localvm.id).ToList();
                 });
-                if (j.schedule != null)
-                {
-                    JobScheduler.RemoveSchedule(job.id);
-                }
-                
-
                 job.status = j.status;
                 foreach (var vm in j.vms)
                 {
@@ -157,10 +151,17 @@ namespace rdrd.Controllers
                 _context.SaveChanges();
 
                 _context.jobs.Add(job);
-                if (job.schedule != null && job.is_enabled)
-                    JobScheduler.AddJobSchedule(job.id, job.schedule);
 
                 _context.SaveChanges();
+
+                // The scheduler changes only once the job is stored, so a failed save leaves the
+                // old schedule running.
+                if (j.schedule != null)
+                {
+                    JobScheduler.RemoveSchedule(job.id);
+                }
+                if (job.schedule != null && job.is_enabled)
+                    JobScheduler.AddJobSchedule(job.id, job.schedule);
 
                 scope.Complete();
             }
@@ -271,6 +272,7 @@ namespace rdrd.Controllers
             catch (Exception e)
             {
                 Logger.ErrorEx(e);
+                throw;
             }
             return Request.CreateResponse(HttpStatusCode.OK, "Job updated");
         }

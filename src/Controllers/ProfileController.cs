@@ -155,5 +155,12 @@ namespace rdrd.Controllers
 
             return Request.CreateResponse(HttpStatusCode.OK, "profile deleted");
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _context != null)
+                _context.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

@@ -274,6 +274,9 @@ namespace rdrd.Controllers
         /// <returns></returns>
         private string StringDebugtrace(string path)
         {
+            // A session stored without a trace has none to read.
+            if (path == null)
+                return string.Empty;
             // Trace paths are resolved relative to the folder of the entry assembly; "/" is used
             // when that folder cannot be determined.
             var baseDir = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) ?? "/");

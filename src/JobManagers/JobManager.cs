@@ -300,17 +300,15 @@ namespace rdrd.JobManagers
             else
             {
                 List<JobProcessDto> active_jobs = new List<JobProcessDto>();
-                // WMI matches processes by image name. The first token of the command line is the
-                // executable, so job id and operation are at indexes 1 and 2.
+                // WMI matches processes by image name. The job id and operation are the last two
+                // tokens of the command line, after the executable's path.
                 string queryString = string.Format("SELECT * FROM Win32_Process Where Name='{0}'", application_name);
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(queryString);
                 foreach (ManagementObject mo in searcher.Get().Cast<ManagementObject>())
                 {
-                    // This assumes the job path has no spaces, because the command line is split
-                    // on spaces.
                     var commandLine = mo["CommandLine"].ToString();
                     var cmdLine = commandLine.Split(' ').Where(s => !string.IsNullOrWhiteSpace(s)).ToArray();
-                    int.TryParse(cmdLine[1], out int jobid);
+                    int.TryParse(cmdLine[cmdLine.Length - 2], out int jobid);
                     var value = string.Empty;
                     if (jobs != null)
                         value = jobs.FirstOrDefault(f => f.Key == jobid).Value;
@@ -318,8 +316,8 @@ namespace rdrd.JobManagers
                     {
                         Pid = mo["ProcessId"].ToString(),
                         JobId = jobid,
-                        Operation = cmdLine[2],
-                        Status = GetJobStatus(jobid),
+                        Operation = cmdLine[cmdLine.Length - 1],
+                        Status = (noStatus) ? string.Empty : GetJobStatus(jobid),
                         Name = value
                     });
                 }

@@ -14,8 +14,8 @@ namespace rdrd.Migrations
         {
             // No constraints are declared on any table in this migration: no primary key, unique
             // or foreign key. Links such as job_guid or vm_id are plain values, and the database
-            // accepts ones with no matching row. The two transferred columns are smallint, so they
-            // hold at most 32767 GB, while the size and bandwidth totals are int.
+            // accepts ones with no matching row. The two transferred columns are int, like the size
+            // and bandwidth totals they are part of.
             migrationBuilder.CreateTable(
                 name: "job_session",
                 columns: table => new
@@ -26,8 +26,8 @@ namespace rdrd.Migrations
                     node_guid = table.Column<string>(nullable: true),
                     ran_on_date_time = table.Column<DateTime>(nullable: true),
                     total_vm_size_in_gb = table.Column<int>(nullable: false),
-                    total_vm_transfered_in_gb = table.Column<short>(nullable: false),
-                    total_vm_deduped_transferred_in_gb = table.Column<short>(nullable: false),
+                    total_vm_transfered_in_gb = table.Column<int>(nullable: false),
+                    total_vm_deduped_transferred_in_gb = table.Column<int>(nullable: false),
                     total_bandwidth_used_in_gb = table.Column<int>(nullable: false),
                     process_date_time = table.Column<DateTime>(nullable: false)
                 },
@@ -106,9 +106,8 @@ namespace rdrd.Migrations
                 constraints: table => { });
 
             // job_id links a VM to job.id, but only by value. xfer_size and deduped_size are
-            // smallint and cap at 32767. size is a nullable bigint, so its range is far wider than
-            // theirs. hostname and protected_as are the only required text columns, so an insert
-            // without them fails.
+            // bigint, like size, so they hold any amount that size can. hostname and protected_as
+            // are the only required text columns, so an insert without them fails.
             migrationBuilder.CreateTable(
                 name: "vm",
                 columns: table => new
@@ -129,7 +128,7 @@ namespace rdrd.Migrations
                     status = table.Column<int>(nullable: false),
                     start = table.Column<DateTime>(nullable: true),
                     size = table.Column<long>(nullable: true),
-                    xfer_size = table.Column<short>(nullable: false),
+                    xfer_size = table.Column<long>(nullable: false),
                     type = table.Column<int>(nullable: false),
                     protected_as = table.Column<string>(nullable: false),
                     platform = table.Column<int>(nullable: false),
@@ -139,7 +138,7 @@ namespace rdrd.Migrations
                     error_code = table.Column<string>(nullable: true),
                     error_string = table.Column<string>(nullable: true),
                     progress = table.Column<string>(nullable: true),
-                    deduped_size = table.Column<short>(nullable: false)
+                    deduped_size = table.Column<long>(nullable: false)
                 },
                 constraints: table => { });
 

@@ -35,6 +35,17 @@ namespace rdrd.Migrations
                     b.ToTable("job");
                 });
 
+            modelBuilder.Entity("zenmerio.rdr.domain.profile", b =>
+                {
+                    b.Property<long>("id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.IdentityByDefaultColumn);
+
+                    b.HasKey("id");
+
+                    b.ToTable("profile");
+                });
+
             modelBuilder.Entity("zenmerio.rdr.domain.schedule", b =>
                 {
                     b.Property<long>("id")

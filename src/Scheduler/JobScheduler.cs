@@ -33,9 +33,9 @@ namespace rdrd.Scheduler
             if (QuartzScheduler.CheckExists(new JobKey("job_" + jobId)).GetAwaiter().GetResult())
                 RemoveSchedule(jobId);
 
-            // An empty day list leaves the job unscheduled after any earlier schedule has already
-            // been removed above.
-            if (string.IsNullOrEmpty(schedule.days_of_week))
+            // An empty day list, or one with no known day name, leaves the job unscheduled after
+            // any earlier schedule has already been removed above.
+            if (string.IsNullOrEmpty(schedule.days_of_week) || !GetDaysOfWeek(schedule.days_of_week).Any())
             {
                 Logger.Warning($"Ignoring schedule for jobid={jobId} because it contains an empty list of days of week");
                 return;

@@ -144,16 +144,18 @@ namespace rdrd.Tests
         }
 
         [Fact]
-        public void Interval_schedules_repeat_in_minutes_on_their_days_and_an_empty_day_list_schedules_nothing()
+        public void Interval_schedules_repeat_in_minutes_on_their_days_and_a_day_list_with_no_known_day_schedules_nothing()
         {
             int interval = _daemon.NewJob("interval", null, new { days_of_week = "Monday,Tuesday", is_interval = true, interval_unit = zenmerio.rdr.domain.models.IntervalUnit.Hours, interval_value = 2, start_time = DateTime.Today.AddHours(8), end_time = DateTime.Today.AddHours(18) });
             int noDays = _daemon.NewJob("nodays", null, new { days_of_week = "", start_time = DateTime.Today.AddHours(8) });
+            int lowerDays = _daemon.NewJob("lowerdays", null, new { days_of_week = "monday", start_time = DateTime.Today.AddHours(8) });
 
             var trigger = (IDailyTimeIntervalTrigger)new StdSchedulerFactory().GetScheduler().Result.GetTrigger(new TriggerKey(interval.ToString())).Result;
             Assert.Equal(120, trigger.RepeatInterval);
             Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Tuesday }, trigger.DaysOfWeek.OrderBy(d => d));
             Assert.Contains("2 Hours", (string)_daemon.Json(Get, "api/jobs/scheduledtasks").Single(t => (int)t["JobId"] == interval)["Summary"]);
             Assert.DoesNotContain(noDays.ToString(), JobScheduler.GetNextRunTime().Keys);
+            Assert.DoesNotContain(lowerDays.ToString(), JobScheduler.GetNextRunTime().Keys);
         }
 
         [Fact]
@@ -181,7 +183,7 @@ namespace rdrd.Tests
             var created = _daemon.Send(Post, "api/sessions", new { job_id = id, start_time = day, operation = JobOperationType.test, result = JobResult.Ok, debug_trace = "trace.txt" });
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
             var sessionId = (int)JObject.Parse(_daemon.Text(created))["id"];
-            _daemon.Json(Post, "api/sessions", new { job_id = id, start_time = day.AddHours(1), operation = JobOperationType.test, result = JobResult.Warning });
+            var untraced = _daemon.Json(Post, "api/sessions", new { job_id = id, start_time = day.AddHours(1), operation = JobOperationType.test, result = JobResult.Warning });
             _daemon.Json(Post, "api/sessions", new { job_id = id, start_time = day.AddDays(1), operation = JobOperationType.failover, result = JobResult.Error });
 
             Assert.Equal(id, (int)_daemon.Json(Get, "api/sessions/" + sessionId)["job_id"]);
@@ -195,6 +197,7 @@ namespace rdrd.Tests
 
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "trace.txt"), "the trace");
             Assert.Equal("the trace", (string)_daemon.Json(Get, "api/sessions/debugtrace/" + sessionId));
+            Assert.Equal("", (string)_daemon.Json(Get, "api/sessions/debugtrace/" + untraced["id"]));
 
             var stats = _daemon.Json(Get, $"api/sessions/job/{id}/teststats");
             Assert.Equal(new[] { 1, 1, 0 }, new[] { (int)stats["Successful"], (int)stats["Warning"], (int)stats["Failed"] });
