@@ -35,11 +35,9 @@ namespace rdrd
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
             String path = @"/usr/bp/logs.dir/rdr/";
-            OperatingSystem os = System.Environment.OSVersion;
-            PlatformID pid = os.Platform;
             // Any platform other than Unix writes logs under the working directory instead of the
             // fixed system path.
-            if ( pid != PlatformID.Unix)
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
             {
                 path = Path.Combine(Directory.GetCurrentDirectory(), "logs");             
             }

@@ -356,9 +356,7 @@ namespace rdrd.Controllers
             if (job == null)
                 throw new HttpResponseException(HttpStatusCode.NotFound);
 
-            var message = CommonMessage(JobManager.RunJob(jobId, JobOperationType.test));
-
-            return message;
+            return CommonMessage(JobManager.RunJob(jobId, JobOperationType.test));
         }
 
         /// <summary>
@@ -520,9 +518,7 @@ namespace rdrd.Controllers
         {
             Logger.Information(string.Format("Cancel Job ({0})", jobId));
 
-            var message = CommonMessage(JobManager.CancelJob(jobId));
-
-            return message;
+            return CommonMessage(JobManager.CancelJob(jobId));
         }
 
         /// <summary>
@@ -536,9 +532,7 @@ namespace rdrd.Controllers
         {
             Logger.Information(string.Format("Pause Job ({0})", jobId));
 
-            var message = CommonMessage(JobManager.PauseJob(jobId));
-
-            return message;
+            return CommonMessage(JobManager.PauseJob(jobId));
         }
 
         /// <summary>
@@ -552,17 +546,14 @@ namespace rdrd.Controllers
         {
             Logger.Information(string.Format("Resume Job ({0})", jobId));
 
-            var message = CommonMessage(JobManager.ResumeJob(jobId));
-
-            return message;
+            return CommonMessage(JobManager.ResumeJob(jobId));
         }
 
         [HttpGet]
         [Route("api/jobs/active/{jobId}/monitor")]
         public JobMonitorDto GetJobMonitor(int jobId)
         {
-            var response = JobManager.MonitorJob(jobId);
-            return response;
+            return JobManager.MonitorJob(jobId);
         }
         
         [HttpGet]
@@ -587,7 +578,7 @@ namespace rdrd.Controllers
                     .Where(j => j.is_enabled && j.profile.is_compliance_enabled)
                     .ToList();
 
-            var complianceResult = jobs.ToList()
+            var complianceResult = jobs
                 .Select(j => j.GetJobCompliance()).ToList();
 
             return Request.CreateResponse(HttpStatusCode.OK, complianceResult);
@@ -606,7 +597,7 @@ namespace rdrd.Controllers
                     .Where(j => j.is_enabled && j.profile.is_compliance_enabled)
                     .ToList();
 
-            var complianceList = jobs.ToList()
+            var complianceList = jobs
                 .Select(j => j.GetJobCompliance()).ToList();
 
             dynamic complianceResult = new ExpandoObject();

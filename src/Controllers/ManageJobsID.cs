@@ -8,13 +8,13 @@ namespace rdrd.Controllers
 {
     static class ManageJobsID
     {
-        private static readonly object _object = new object();
+        private static readonly object _idLock = new object();
 
         public static job CreateJob(job job, RdrContext context)
         {
             // The lock only serializes callers in this process, and the id is chosen and saved
             // under it, so two requests never read the same free number.
-            lock (_object)
+            lock (_idLock)
             {
                 //create new job id
 

@@ -119,8 +119,7 @@ namespace rdrd.Controllers
 
             // After SaveChanges, serviceProfile carries the id the database assigned, and that is
             // what the client gets back.
-            var response = Request.CreateResponse(HttpStatusCode.Created, serviceProfile);
-            return response;
+            return Request.CreateResponse(HttpStatusCode.Created, serviceProfile);
         }
 
         /// <summary>

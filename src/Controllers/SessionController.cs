@@ -52,15 +52,13 @@ namespace rdrd.Controllers
             // A missing start date means no lower bound.
             if (!start_date.HasValue)
             {
-                DateTime? tmp = start_date;
-                start_date = tmp ?? DateTime.MinValue;
+                start_date = DateTime.MinValue;
             }
             // Overwritten in both branches below; DateTime.Now never survives as the upper bound.
             DateTime tmp_end_date = DateTime.Now;
             if (!end_date.HasValue)
             {
-                DateTime? tmp = end_date;
-                tmp_end_date = tmp ?? DateTime.MaxValue;
+                tmp_end_date = DateTime.MaxValue;
             }
             else
             {
@@ -131,8 +129,7 @@ namespace rdrd.Controllers
                     Logger.Error(ex);
                 }
             }
-            var response = Request.CreateResponse(HttpStatusCode.Created, session);
-            return response;
+            return Request.CreateResponse(HttpStatusCode.Created, session);
         }
         /// <summary>
         /// Gets the debug trace.
@@ -148,7 +145,7 @@ namespace rdrd.Controllers
             var session = _context.job_sessions.FirstOrDefault(w => w.id == id);
             if (session == null)
                 throw new HttpResponseException(HttpStatusCode.NotFound);
-            return (StringDebugtrace(session.debug_trace));
+            return StringDebugtrace(session.debug_trace);
         }
         
         /// <summary>

@@ -239,7 +239,6 @@ namespace rdrd.JobManagers
             // by their command lines.
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
-                application_name = "rdrjob.exe";
                 ConcurrentBag<JobProcessDto> active_jobs = new ConcurrentBag<JobProcessDto>();
                 List<int> monoPIDs = new List<int>();
                 try
@@ -347,8 +346,7 @@ namespace rdrd.JobManagers
                     if (!httpResponse.IsSuccessStatusCode)
                         return RunJobResult.Failure.ToString();
 
-                    var status = httpResponse.Content.ReadAsStringAsync().Result.Replace("\"", "");
-                    return status;
+                    return httpResponse.Content.ReadAsStringAsync().Result.Replace("\"", "");
                 }
             }
             catch

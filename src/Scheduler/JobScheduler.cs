@@ -113,7 +113,7 @@ namespace rdrd.Scheduler
             List<DayOfWeek> daysOfWeek = new List<DayOfWeek>();
 
             // A repeated day, or "*" mixed with day names, adds the same DayOfWeek more than once.
-            days.Split(',').ToArray().ToList().ForEach(x =>
+            days.Split(',').ToList().ForEach(x =>
             {
                 switch (x)
                 {

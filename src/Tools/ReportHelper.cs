@@ -99,7 +99,7 @@ namespace rdrd.Tools
                     jobs = jobs.Where(j => j.name.ToLower().StartsWith(job_name.ToLower())).ToList();
                 }
 
-                var complianceVms = jobs.ToList().SelectMany(j => j.GetJobVmCompliance()).ToList();
+                var complianceVms = jobs.SelectMany(j => j.GetJobVmCompliance()).ToList();
 
                 return complianceVms;
             }
