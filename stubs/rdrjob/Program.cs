@@ -56,7 +56,7 @@ namespace rdrjob
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
-                if (status == "Cancelled") return;
+                if (status == "Cancelled") Environment.Exit(0);
             }
         }
     }
