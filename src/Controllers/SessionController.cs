@@ -55,16 +55,16 @@ namespace rdrd.Controllers
                 start_date = DateTime.MinValue;
             }
             // Overwritten in both branches below; DateTime.Now never survives as the upper bound.
-            DateTime tmp_end_date = DateTime.Now;
+            DateTime end_date_limit = DateTime.Now;
             if (!end_date.HasValue)
             {
-                tmp_end_date = DateTime.MaxValue;
+                end_date_limit = DateTime.MaxValue;
             }
             else
             {
                 // An end date covers its whole day: 2020-03-05 becomes 2020-03-05 23:59:59.999, so
                 // sessions started that evening are included.
-                tmp_end_date = end_date.Value.Date.AddDays(1).AddMilliseconds(-1);
+                end_date_limit = end_date.Value.Date.AddDays(1).AddMilliseconds(-1);
                 
             }
 
@@ -74,7 +74,7 @@ namespace rdrd.Controllers
             if (is_all_properties)
                 return Request.CreateResponse(HttpStatusCode.OK,
                     _context.job_sessions.Join(_context.jobs, s => s.job_id, j => j.id,
-                        (s, j) => new { s, j }).Where(h => h.s.start_time >= start_date && h.s.start_time <= tmp_end_date).OrderByDescending(w => w.s.start_time).
+                        (s, j) => new { s, j }).Where(h => h.s.start_time >= start_date && h.s.start_time <= end_date_limit).OrderByDescending(w => w.s.start_time).
                     Select(h => new
                     {
                         id = h.s.id,
@@ -90,7 +90,7 @@ namespace rdrd.Controllers
             else
                 return Request.CreateResponse(HttpStatusCode.OK,
                     _context.job_sessions.Join(_context.jobs, s => s.job_id, j => j.id,
-                        (s, j) => new { s, j }).Where(h => h.s.start_time >= start_date && h.s.start_time <= tmp_end_date).OrderByDescending(w => w.s.start_time).
+                        (s, j) => new { s, j }).Where(h => h.s.start_time >= start_date && h.s.start_time <= end_date_limit).OrderByDescending(w => w.s.start_time).
                     Select(h => new
                     {
                         id = h.s.id,

@@ -274,8 +274,8 @@ namespace rdrd.JobManagers
                         // /proc cmdline entries are split on NUL. Index 1 is the executable, 2 the
                         // job id and 3 the operation.
                         var split = commandLine.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                        string cmdLine1 = split[1];
-                        if (cmdLine1.Contains(application_name))
+                        string executable = split[1];
+                        if (executable.Contains(application_name))
                         {
                             int.TryParse(split[2], out int jobid);
                             var value = string.Empty;
