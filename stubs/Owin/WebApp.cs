@@ -15,6 +15,7 @@ namespace Microsoft.Owin.Hosting
     {
         private readonly HttpListener _listener = new HttpListener();
         private HttpMessageInvoker _invoker;
+        private int _serving;
 
         public static IDisposable Start<TStartup>(string url)
         {
@@ -45,6 +46,7 @@ namespace Microsoft.Owin.Hosting
                 {
                     return;
                 }
+                Interlocked.Increment(ref _serving);
                 var _ = Task.Run(() => Serve(context));
             }
         }
@@ -82,11 +84,14 @@ namespace Microsoft.Owin.Hosting
             finally
             {
                 context.Response.Close();
+                Interlocked.Decrement(ref _serving);
             }
         }
 
         public void Dispose()
         {
+            // Requests still being served, api/jobs/exit among them, finish their reply first.
+            SpinWait.SpinUntil(() => Volatile.Read(ref _serving) == 0, 5000);
             _listener.Stop();
         }
     }
